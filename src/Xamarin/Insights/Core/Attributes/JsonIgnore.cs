@@ -1,0 +1,8 @@
+using System;
+
+namespace Xamarin.InsightsCore.Attributes
+{
+	internal class JsonIgnore : Attribute
+	{
+	}
+}
