@@ -410,7 +410,7 @@ namespace Xamarin.InsightsCore
 		private static void SerializeEnumerable (ref StringBuilder builder, IEnumerable enumerator, uint recursionLevel = UInt32.MaxValue, int indent = 0, JsonOptions options = JsonOptions.None)
 		{
 			if (recursionLevel < 1) {
-				builder.Append (MaxRecursionLevelReached);
+				SerializeString (ref builder, MaxRecursionLevelReached);
 				return;
 			}
 			preStylize (ref builder, 0, options);
@@ -439,7 +439,7 @@ namespace Xamarin.InsightsCore
 		private static void SerializeDictionary (ref StringBuilder builder, IDictionary dictionary, uint recursionLevel = UInt32.MaxValue, int indent = 0, JsonOptions options = JsonOptions.None)
 		{
 			if (recursionLevel < 1) {
-				builder.Append (MaxRecursionLevelReached);
+				SerializeString (ref builder, MaxRecursionLevelReached);
 				return;
 			}
 			preStylize (ref builder, 0, options);

@@ -68,7 +68,7 @@ namespace Xamarin.InsightsCore
 			RawException rawException = RawException.GetRawException (LinkedIdentity, exception, warningLevel);
 			rawException.Source = Source;
 			return CacheApi ("crash", rawException.ApiRevision, rawException)
-				.ContinueWith(task => Save());
+				.ContinueWith(task => Save()).Unwrap ();
 		}
 		public void SubmitCrashBlob(byte[] blob, string type)
 		{
