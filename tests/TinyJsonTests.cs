@@ -33,11 +33,20 @@ namespace Tests
 			public object Child;
 		}
 
+		public class Faulty
+		{
+			public int First { get { return 1; } }
+			public int Broken { get { throw new InvalidOperationException (); } }
+			public int Last { get { return 3; } }
+		}
+
 		[Fact]
 		public void SerializesAnObject ()
 		{
 			Assert.Equal ("{\"Number\": 7,\"Ratio\": 1.5,\"Text\": \"say \\\"hi\\\"\\n\",\"Level\": \"Error\",\"Bytes\": \"AQID\","
 				+ "\"List\": [1,2],\"Map\": {\"on\": true},\"getType\": \"Tests.TinyJsonTests+Sample\"}", TinyJson.Serialize (new Sample ()));
+			Assert.Equal ("[2.5,7,-3]", TinyJson.Serialize (new object [] { 2.5m, (byte) 7, (short) -3 }));
+			Assert.Equal ("{\"First\": 1,\"Last\": 3,\"getType\": \"Tests.TinyJsonTests+Faulty\"}", TinyJson.Serialize (new Faulty ()));
 		}
 
 		[Fact]
@@ -64,6 +73,9 @@ namespace Tests
 			var inner = new Dictionary<string, object> { { "c", 1 } };
 			var outer = new Dictionary<string, object> { { "a", new Dictionary<string, object> { { "b", inner } } } };
 			Assert.Equal ("{\"a\": {\"b\": \"X-Xamarin-MaxRecursionLevelReached\"}}", TinyJson.Serialize (outer, 2));
+			var cycle = new Node ();
+			cycle.Child = new Node { Child = cycle };
+			Assert.Contains (TinyJson.MaxRecursionLevelReached, JsonNode.Parse (TinyJson.Serialize (cycle)).ToJsonString ());
 		}
 
 		[Fact]

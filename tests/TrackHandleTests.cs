@@ -20,6 +20,12 @@ namespace Tests
 			Assert.Equal ("Main", fired.Table ["Screen"]);
 			Assert.True (long.Parse (fired.Table ["X-Xamarin-Duration"]) >= 15);
 			Assert.Single (table);
+
+			int count = 0;
+			using (var handle = new TrackHandle ("Load", table, (sender, args) => count++)) {
+				handle.Stop ();
+			}
+			Assert.Equal (1, count);
 		}
 
 		[Fact]
@@ -48,9 +54,16 @@ namespace Tests
 		}
 
 		[Fact]
-		public void DelayWithACancelledTokenDoesNotComplete ()
+		public void DelayWithATokenOutlivesACollectionAndIsCancelledWithIt ()
 		{
-			Assert.False (Utilities.Delay (10, new CancellationToken (true)).Wait (200));
+			var delay = Utilities.Delay (200, CancellationToken.None);
+			GC.Collect ();
+			GC.WaitForPendingFinalizers ();
+			Assert.True (delay.Wait (5000));
+
+			var cancelled = Utilities.Delay (10000, new CancellationToken (true));
+			Assert.Throws<AggregateException> (() => cancelled.Wait (5000));
+			Assert.True (cancelled.IsCanceled);
 		}
 	}
 }

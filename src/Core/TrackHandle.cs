@@ -76,7 +76,9 @@ namespace Xamarin.InsightsCore
 
 		public void Dispose ()
 		{
-			Stop ();
+			if (!finished) {
+				Stop ();
+			}
 		}
 	}
 }

@@ -32,7 +32,7 @@ namespace Xamarin.InsightsCore
 
 		public static string Serialize (object obj, uint maxRecursion = 0, JsonOptions options = JsonOptions.None)
 		{
-			uint maxRecursionLevel = (uint)((maxRecursion == 0)?UInt32.MaxValue:maxRecursion);
+			uint maxRecursionLevel = (uint)((maxRecursion == 0)?32:maxRecursion);
 			StringBuilder builder = new StringBuilder (1000000);
 			if (obj == null) {
 				return "";
@@ -118,6 +118,8 @@ namespace Xamarin.InsightsCore
 				SerializeNumber (ref builder, (Single) value);
 			} else if (value is Double) {
 				SerializeNumber (ref builder, (Double) value);
+			} else if (value is Decimal || value is Byte || value is SByte || value is Int16 || value is UInt16) {
+				builder.Append ((value as IFormattable).ToString ("G", CultureInfo.InvariantCulture));
 			} else if (value is IDictionary) {
 				SerializeDictionary (ref builder, value as IDictionary, recursionLevel, indent, options);
 			} else if (value is IEnumerable) {
@@ -204,6 +206,7 @@ namespace Xamarin.InsightsCore
 						continue;
 					}
 				}
+				int length = builder.Length;
 				try {
 					if (!firstOccurence) {
 						builder.Append ((options & JsonOptions.Indent) != 0 ? ",\n" : ",");
@@ -216,6 +219,7 @@ namespace Xamarin.InsightsCore
 					postStylize (ref builder, options);
 					firstOccurence = false;
 				} catch {
+					builder.Length = length;
 					continue;
 				}
 			}
@@ -226,6 +230,7 @@ namespace Xamarin.InsightsCore
 						continue;
 					}
 				}
+				int length = builder.Length;
 				try {
 					if (!firstOccurence) {
 						builder.Append ((options & JsonOptions.Indent) != 0 ? ",\n" : ",");
@@ -238,6 +243,7 @@ namespace Xamarin.InsightsCore
 					postStylize (ref builder, options);
 					firstOccurence = false;
 				} catch {
+					builder.Length = length;
 					continue;
 				}
 			}

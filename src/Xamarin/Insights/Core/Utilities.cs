@@ -39,11 +39,19 @@ namespace Xamarin.InsightsCore
 		public static Task Delay (int milliseconds, CancellationToken cancellationToken)
 		{
 			var tcs = new TaskCompletionSource<Object> ();
-			var timer = new Timer (foo => {
+			Timer timer = null;
+			timer = new Timer (foo => {
 				if (!cancellationToken.IsCancellationRequested) {
 					tcs.TrySetResult (null);
 				}
-			}, null, 0, Timeout.Infinite);
+				lock (TimersHashSetLock) {
+					TimersHashSet.Remove (timer);
+				}
+			}, null, Timeout.Infinite, Timeout.Infinite);
+			lock (TimersHashSetLock) {
+				TimersHashSet.Add (timer);
+			}
+			cancellationToken.Register (() => tcs.TrySetCanceled ());
 			timer.Change (milliseconds, Timeout.Infinite);
 			return tcs.Task;
 		}
