@@ -135,46 +135,46 @@ namespace Xamarin.InsightsCore
 		{
 			Type objectType = obj.GetType();
 			PropertyInfo[] properties = objectType.GetProperties (BindingFlags.Instance | BindingFlags.Public);
-			IEnumerable<PropertyInfo> ignoredTypes = properties
+			IEnumerable<PropertyInfo> serializableProperties = properties
 				.Where (property => property.CanRead)
 				.Where (property => !property.GetCustomAttributes (true).OfType<Xamarin.InsightsCore.Attributes.JsonIgnore> ().Any ())
 				.Where (property => !property.Name.StartsWith ("_"));
 			if (Device.DisabledCollectionTypes == 0) {
-				return ignoredTypes;
+				return serializableProperties;
 			}
-			List<PropertyInfo> newIgnoredTypes = new List<PropertyInfo> ();
-			foreach (PropertyInfo property in ignoredTypes) {
+			List<PropertyInfo> allowedProperties = new List<PropertyInfo> ();
+			foreach (PropertyInfo property in serializableProperties) {
 				IEnumerable<Xamarin.InsightsCore.Attributes.JsonFieldType> attributes = property.GetCustomAttributes (true).OfType<Xamarin.InsightsCore.Attributes.JsonFieldType> ();
 				foreach (Xamarin.InsightsCore.Attributes.JsonFieldType attribute in attributes) {
 					if ((attribute.IgnoredType & Device.DisabledCollectionTypes) == 0) {
-						newIgnoredTypes.Add (property);
+						allowedProperties.Add (property);
 					}
 				}
 			}
-			return newIgnoredTypes;
+			return allowedProperties;
 		}
 
 		private static IEnumerable<FieldInfo> GetFields (object obj)
 		{
 			Type objectType = obj.GetType();	
 			FieldInfo[] fields = objectType.GetFields (BindingFlags.Instance | BindingFlags.Public);
-			IEnumerable<FieldInfo> ignoredTypes = fields
+			IEnumerable<FieldInfo> serializableFields = fields
 				.Where (field => field.IsPublic)
 				.Where (field => !field.GetCustomAttributes (true).OfType<Xamarin.InsightsCore.Attributes.JsonIgnore> ().Any ())
 				.Where (field => !field.Name.StartsWith ("_"));
 			if (Device.DisabledCollectionTypes == 0) {
-				return ignoredTypes;
+				return serializableFields;
 			}
-			List<FieldInfo> newIgnoredTypes = new List<FieldInfo> ();
-			foreach (FieldInfo field in ignoredTypes) {
+			List<FieldInfo> allowedFields = new List<FieldInfo> ();
+			foreach (FieldInfo field in serializableFields) {
 				IEnumerable<Xamarin.InsightsCore.Attributes.JsonFieldType> attributes = field.GetCustomAttributes (true).OfType<Xamarin.InsightsCore.Attributes.JsonFieldType> ();
 				foreach (Xamarin.InsightsCore.Attributes.JsonFieldType attribute in attributes) {
 					if ((attribute.IgnoredType & Device.DisabledCollectionTypes) == 0) {
-						newIgnoredTypes.Add (field);
+						allowedFields.Add (field);
 					}
 				}
 			}
-			return newIgnoredTypes;
+			return allowedFields;
 		}
 
 		private static void SerializeObject (ref StringBuilder builder, object obj, uint recursionLevel = UInt32.MaxValue, int indent = 0, JsonOptions options = JsonOptions.None)
@@ -192,16 +192,16 @@ namespace Xamarin.InsightsCore
 			postStylize (ref builder, options, "\n");
 			Boolean firstOccurence = true;
 
-			Regex ignoredRegexes = null;
+			Regex ignoredKeysRegex = null;
 			foreach (KeyValuePair<Regex, Regex> ignorableClassKeysRegex in IgnorableClassKeysRegexes) {
 				if (ignorableClassKeysRegex.Key.Match (obj.GetType().FullName).Success) {
-					ignoredRegexes = ignorableClassKeysRegex.Value;
+					ignoredKeysRegex = ignorableClassKeysRegex.Value;
 					break;
 				}
 			}
 			foreach (PropertyInfo property in GetProperties(obj)) {
-				if (ignoredRegexes != null) {
-					Match m = ignoredRegexes.Match (property.Name);
+				if (ignoredKeysRegex != null) {
+					Match m = ignoredKeysRegex.Match (property.Name);
 					if (m.Success) {
 						continue;
 					}
@@ -224,8 +224,8 @@ namespace Xamarin.InsightsCore
 				}
 			}
 			foreach (FieldInfo field in GetFields(obj)) {
-				if (ignoredRegexes != null) {
-					Match m = ignoredRegexes.Match (field.Name);
+				if (ignoredKeysRegex != null) {
+					Match m = ignoredKeysRegex.Match (field.Name);
 					if (m.Success) {
 						continue;
 					}

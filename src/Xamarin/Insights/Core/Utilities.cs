@@ -24,7 +24,7 @@ namespace Xamarin.InsightsCore
 		{
 			var tcs = new TaskCompletionSource<Object> ();
 			Timer timer = null;
-			timer = new Timer (foo => {
+			timer = new Timer (state => {
 				tcs.SetResult (null);
 				lock(TimersHashSetLock) {
 					TimersHashSet.Remove (timer);
@@ -40,7 +40,7 @@ namespace Xamarin.InsightsCore
 		{
 			var tcs = new TaskCompletionSource<Object> ();
 			Timer timer = null;
-			timer = new Timer (foo => {
+			timer = new Timer (state => {
 				if (!cancellationToken.IsCancellationRequested) {
 					tcs.TrySetResult (null);
 				}
