@@ -32,7 +32,7 @@ namespace Xamarin.InsightsCore
 
 		public static string Serialize (object obj, uint maxRecursion = 0, JsonOptions options = JsonOptions.None)
 		{
-			uint maxRecursionLevel = (uint)((maxRecursion == 0)?32:maxRecursion);
+			uint maxRecursionLevel = (maxRecursion == 0)?32:maxRecursion;
 			StringBuilder builder = new StringBuilder (1000000);
 			if (obj == null) {
 				return "";
@@ -139,7 +139,7 @@ namespace Xamarin.InsightsCore
 				.Where (property => property.CanRead)
 				.Where (property => !property.GetCustomAttributes (true).OfType<Xamarin.InsightsCore.Attributes.JsonIgnore> ().Any ())
 				.Where (property => !property.Name.StartsWith ("_"));
-			if (Device.DisabledCollectionTypes == 0) {
+			if (Device.DisabledCollectionTypes == Insights.CollectionTypes.None) {
 				return serializableProperties;
 			}
 			List<PropertyInfo> allowedProperties = new List<PropertyInfo> ();
@@ -162,7 +162,7 @@ namespace Xamarin.InsightsCore
 				.Where (field => field.IsPublic)
 				.Where (field => !field.GetCustomAttributes (true).OfType<Xamarin.InsightsCore.Attributes.JsonIgnore> ().Any ())
 				.Where (field => !field.Name.StartsWith ("_"));
-			if (Device.DisabledCollectionTypes == 0) {
+			if (Device.DisabledCollectionTypes == Insights.CollectionTypes.None) {
 				return serializableFields;
 			}
 			List<FieldInfo> allowedFields = new List<FieldInfo> ();
@@ -201,8 +201,7 @@ namespace Xamarin.InsightsCore
 			}
 			foreach (PropertyInfo property in GetProperties(obj)) {
 				if (ignoredKeysRegex != null) {
-					Match m = ignoredKeysRegex.Match (property.Name);
-					if (m.Success) {
+					if (ignoredKeysRegex.Match (property.Name).Success) {
 						continue;
 					}
 				}
@@ -225,8 +224,7 @@ namespace Xamarin.InsightsCore
 			}
 			foreach (FieldInfo field in GetFields(obj)) {
 				if (ignoredKeysRegex != null) {
-					Match m = ignoredKeysRegex.Match (field.Name);
-					if (m.Success) {
+					if (ignoredKeysRegex.Match (field.Name).Success) {
 						continue;
 					}
 				}
@@ -462,7 +460,7 @@ namespace Xamarin.InsightsCore
 				}
 				preStylize (ref builder, indent + 1, options);
 				builder.Append ("\"");
-				EscapeKey(ref builder, (Object) pair.Key);
+				EscapeKey(ref builder, pair.Key);
 				builder.Append ("\": ");
 				SerializeSomething (ref builder, pair.Value, recursionLevel - 1, indent + 1, options);
 				postStylize (ref builder, options);
